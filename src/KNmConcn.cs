@@ -293,13 +293,17 @@ namespace KNmConcnBD
 
         /// <summary>
         /// The two values are kept so InicializaServer can rebuild the channel with the same
-        /// arguments. The previous channel is replaced without being closed.
+        /// arguments. The previous channel, often faulted by then, is aborted once the new one exists.
         /// </summary>
         public void Set_Appserver(string valueA,string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
             var wrapper = new ServiceWrapper<IBridgeWcfService>(valueA, valueB);
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = wrapper.Channel;
         }
 

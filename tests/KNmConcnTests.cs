@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -136,11 +137,13 @@ namespace KNmConcnBD.Tests
             Midas.IAppServer server = bridge;
             int errorCount;
             server.AS_ApplyUpdates("Reconnect", Packet("1;Ana"), 0, out errorCount, ref ownerData);
+            var dropped = (IClientChannel)typeof(KNmConcn).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bridge);
 
             RestartServer();
             int recsOut;
             object parameters = DBNull.Value;
             Assert.Equal(Packet("1;Ana"), GetRecords("Reconnect", -1, out recsOut, ref parameters));
+            Assert.Equal(CommunicationState.Closed, dropped.State);
 
             RestartServer();
             object dataOut;

@@ -31,8 +31,8 @@ namespace KNmConcnBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_serverAddress;
+        string g_serviceName;
         /// <summary>
         /// Shown to the user in place of the transport text when a call fails for a dropped or
         /// expired session.
@@ -295,11 +295,11 @@ namespace KNmConcnBD
         /// The two values are kept so InicializaServer can rebuild the channel with the same
         /// arguments. The previous channel, often faulted by then, is aborted once the new one exists.
         /// </summary>
-        public void Set_Appserver(string valueA,string valueB)
+        public void Set_Appserver(string serverAddress,string serviceName)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            var wrapper = new ServiceWrapper<IBridgeWcfService>(valueA, valueB);
+            g_serverAddress = serverAddress;
+            g_serviceName = serviceName;
+            var wrapper = new ServiceWrapper<IBridgeWcfService>(serverAddress, serviceName);
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
@@ -314,7 +314,7 @@ namespace KNmConcnBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_serverAddress, g_serviceName);
 
             // ProgramLogin reports transport failures by returning 0, not 1, so a second drop here
             // does not throw and the retry that follows runs on the new channel.

@@ -3,15 +3,15 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the WCF client channel of type T at net.tcp://{valueA}/{valueB}: valueA is the
-    /// application server's host and port, valueB the service's name.
+    /// Builds the WCF client channel of type T at net.tcp://{serverAddress}/{serviceName}:
+    /// serverAddress is the application server's host and port, serviceName the service's name.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string serverAddress, string serviceName)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                                                new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+                                                new EndpointAddress("net.tcp://" + serverAddress + "/" + serviceName));
             Channel = factory.CreateChannel();
         }
 

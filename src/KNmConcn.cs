@@ -105,7 +105,7 @@ namespace KNmConcnBD
             {
                 Params = "";
             }
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 OParams = (object[])Params;
             }
@@ -318,7 +318,7 @@ namespace KNmConcnBD
 
             // ProgramLogin reports transport failures by returning 0, not 1, so a second drop here
             // does not throw and the retry that follows runs on the new channel.
-            if (ProgramLogin((object)g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
             }
@@ -352,11 +352,10 @@ namespace KNmConcnBD
             try
             {
                 g_data_in = p_data_in;
+                object[] pDataOUT2;
                 // Requires an object[]; any other type throws InvalidCastException, which is
                 // reported through the general catch.
-                var pDataIN2 = (object[])p_data_in;
-                object[] pDataOUT2;
-                var Result = com.ProgramLogin(pDataIN2, out pDataOUT2, out p_txtError);
+                var Result = com.ProgramLogin((object[])p_data_in, out pDataOUT2, out p_txtError);
                 p_data_out = pDataOUT2;
 
                 return Result;
@@ -477,9 +476,8 @@ namespace KNmConcnBD
         {
             try
             {
-                var pArrPrograma2 = (object[])pArrPrograma;
                 object[] pDataOUT2;
-                com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
                 pDataOUT = pDataOUT2;
 
             }
@@ -505,10 +503,7 @@ namespace KNmConcnBD
         {
             try
             {
-                var pDataIN2 = (object[])pDataIN;
-                var iResult = com.GenerarRMT(pDataIN2);
-                return iResult;
-
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException MF)
             {
@@ -532,8 +527,7 @@ namespace KNmConcnBD
         {
             try
             {
-                var pDataIN2 = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN2);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException MF)
             {
@@ -562,9 +556,8 @@ namespace KNmConcnBD
         {
             try
             {
-                var pDataIN2 = (object[])pDataIN;
                 object[] pDataOUT2;
-                int iResult = com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
+                int iResult = com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
                 return iResult;
             }
@@ -575,18 +568,16 @@ namespace KNmConcnBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var pDataIN2 = (object[])pDataIN;
                 object[] pDataOUT2;
-                int iResult = com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
+                int iResult = com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
                 return iResult;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                var pDataIN2 = (object[])pDataIN;
                 object[] pDataOUT2;
-                int iResult = com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
+                int iResult = com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
                 return iResult;
             }

@@ -61,7 +61,7 @@ namespace KNmConcnBD
             {
                 throw new COMException(x.Message);
             }
-            catch (CommunicationException d)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 var t = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -71,7 +71,7 @@ namespace KNmConcnBD
                 }
                 return t;
             }
-            catch(TimeoutException d)
+            catch(TimeoutException)
             {
                 InicializaServer();
                 var t = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -127,14 +127,14 @@ namespace KNmConcnBD
             {
                 throw new COMException(x.Message);
             }
-            catch (CommunicationException d)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 var t = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref OParams, ref OwnerData);
                 Params = "";
                 return t;
             }
-            catch (TimeoutException d)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 var t = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref OParams, ref OwnerData);
@@ -173,7 +173,7 @@ namespace KNmConcnBD
             {
                 throw new COMException(x.Message);
             }
-            catch (CommunicationException d)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, OData);
@@ -198,7 +198,7 @@ namespace KNmConcnBD
             {
                 throw new COMException(x.Message);
             }
-            catch (CommunicationException d)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -223,7 +223,7 @@ namespace KNmConcnBD
             {
                 throw new COMException(x.Message);
             }
-            catch (CommunicationException d)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -248,7 +248,7 @@ namespace KNmConcnBD
             {
                 throw new COMException(x.Message);
             }
-            catch (CommunicationException d)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
